@@ -70,7 +70,8 @@ namespace PELVOTO
 			catch (SqlException ex)
 			{
 				// Error 207 is an invalid column name. When it names Cebo, the table lacks that
-				// column and is dropped and recreated, which discards all existing rows.
+				// column and is dropped, recreated and loaded again, which discards all existing
+				// rows.
 				if (ex.Number == 207 && ex.Message.IndexOf("Cebo") >= 0)
 				{	// Una actualizacion del programa con un campo añadido en la tabla DatosAnimal, borramos y creamos la tabla con el nuevo campo
 					DeleteTable("DatosAnimal");
@@ -91,6 +92,7 @@ namespace PELVOTO
 						"Sexo NChar(20)",
 						"Cebo Int"
 						);
+					LoadData();
 				}
 			}
 		}
