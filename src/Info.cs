@@ -7,8 +7,8 @@ namespace PELVOTO
 	{
 		public static bool IsFullFramework()
 		{
-			// Win32NT means the desktop framework rather than Windows CE.
-			return (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT);
+			// Every platform but Windows CE runs the desktop framework.
+			return (System.Environment.OSVersion.Platform != System.PlatformID.WinCE);
 		}
 
 		/// <summary>
