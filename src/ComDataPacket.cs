@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Threading;
 
 
 namespace PELVOTO
@@ -25,6 +26,27 @@ namespace PELVOTO
         {
             comPort = port;
             comPort.DataReceived += new SerialDataReceivedEventHandler(comPort_DataReceived);
+            // Mono's SerialPort never raises DataReceived, so there a background thread reads the
+            // open port when it has bytes.
+            if (Type.GetType("Mono.Runtime") != null)
+                new Thread(PollPort) { IsBackground = true }.Start();
+        }
+
+        private void PollPort()
+        {
+            while (true)
+            {
+                try
+                {
+                    if (comPort.IsOpen && comPort.BytesToRead > 0)
+                    {
+                        comPort_DataReceived(comPort, null);
+                        continue;
+                    }
+                }
+                catch (Exception) { }
+                Thread.Sleep(20);
+            }
         }
 
         //Leemos el puerto cuando salte el evento
