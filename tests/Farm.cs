@@ -89,9 +89,15 @@ namespace PELVOTO.Tests
             return Ui.Run(() => Ui.Call(Form, "toolBar1_ButtonClick", bar, new ToolBarButtonClickEventArgs(bar.Buttons[place])), answers);
         }
 
+        /// <summary>Opens the tab that holds the button and clicks it.</summary>
         public List<string> Click(string button, params object[] answers)
         {
-            return Ui.Run(() => Ui.Field<Button>(Form, button).PerformClick(), answers);
+            Button b = Ui.Field<Button>(Form, button);
+            Control page = b.Parent;
+            while (!(page is TabPage))
+                page = page.Parent;
+            Ui.Field<TabControl>(Form, "tbDatos").SelectedTab = (TabPage)page;
+            return Ui.Run(() => b.PerformClick(), answers);
         }
 
         public string Text(string control)

@@ -40,6 +40,12 @@ namespace PELVOTO.Tests
             }
         }
 
+        /// <summary>The record with this ID in the table that the window shows.</summary>
+        public static DataRow Find(Farm farm, string id)
+        {
+            return Ui.Field<BaseDatosWin>(farm.Form, "dbData").TablaDatosAnimal.Rows.Find(id);
+        }
+
         public static DataRow AddAnimal(DataTable table, string id, string tec)
         {
             DataRow row = table.NewRow();
