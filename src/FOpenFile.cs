@@ -102,9 +102,9 @@ namespace PELVOTO
 
             foreach (string s in fileEntries)
             {
-                // Only the part after the last backslash is kept, so callers get a bare name and
-                // must add the folder themselves.
-                lbFicheros.Items.Add(s.Substring(s.LastIndexOf("\\") + 1));
+                // Only the file's name is kept, so callers get a bare name and must add the
+                // folder themselves.
+                lbFicheros.Items.Add(Path.GetFileName(s));
             }
 
             // Animal data files are listed first, then "_p" files.
@@ -113,7 +113,7 @@ namespace PELVOTO
 
             foreach (string s in fileEntries)
             {
-                lbFicheros.Items.Add(s.Substring(s.LastIndexOf("\\") + 1));
+                lbFicheros.Items.Add(Path.GetFileName(s));
             }
         }
 

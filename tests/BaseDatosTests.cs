@@ -23,7 +23,7 @@ namespace PELVOTO.Tests
             DataTable again = new BaseDatosCE(folder, "Datos").TablaDatosAnimal;
 
             Assert.Equal("Ana", again.Rows.Find("000000000001")["Tec"]);
-            Assert.Equal("724;000000000001", again.Rows[0]["Formatted_ID"]);
+            Assert.Equal("0724;000000000001", again.Rows[0]["Formatted_ID"]);
         }
 
         [Fact]

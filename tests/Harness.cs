@@ -49,7 +49,7 @@ namespace PELVOTO.Tests
         public static DataRow AddAnimal(DataTable table, string id, string tec)
         {
             DataRow row = table.NewRow();
-            row["ID"] = id; row["Iden_elec"] = "bd33dae000ad0081"; row["Pais"] = "724"; row["NumExplo"] = "ES041230000001";
+            row["ID"] = id; row["Iden_elec"] = "bd33dae000ad0081"; row["Pais"] = "0724"; row["NumExplo"] = "ES041230000001";
             row["FNaci"] = "2026-01-01"; row["FId"] = "2026-02-01"; row["Espe"] = "02"; row["Espe_ID"] = "02";
             row["Dupli"] = 3; row["Raza"] = "10"; row["Tipo_Iden"] = "02"; row["Tec"] = tec; row["Cr"] = "";
             row["Sexo"] = "02"; row["Cebo"] = 0;

@@ -1,0 +1,136 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Xunit;
+
+namespace PELVOTO.Tests
+{
+    public class ImportExportTests
+    {
+        static readonly string[] Columns = { "ID", "Iden_elec", "Pais", "NumExplo", "FNaci", "FId", "Espe", "Espe_ID", "Dupli", "Raza", "Tipo_Iden", "Tec", "Cr", "Sexo", "Cebo" };
+
+        /// <summary>Two animals, the second of an earlier farm code, so that it comes first in the export.</summary>
+        static Farm TwoAnimals(string fich)
+        {
+            Farm farm = new Farm().WithReader();
+            farm.Config.TipoFichero = fich;
+            farm.Config.Save();
+            BaseDatosWin db = Harness.OpenDatabase();
+            DataRow first = Harness.AddAnimal(db.TablaDatosAnimal, "000123456701", "Ana");
+            first["Iden_elec"] = "8100b500075bccbd";
+            DataRow second = Harness.AddAnimal(db.TablaDatosAnimal, "000123456702", "Eva");
+            second["Iden_elec"] = "8100b500075bccbe";
+            second["NumExplo"] = "ES011230000001";
+            second["Sexo"] = "01";
+            db.Update();
+            farm.Start();
+            return farm;
+        }
+
+        static string[] Rows(params string[] fields)
+        {
+            DataTable table = Harness.OpenDatabase().TablaDatosAnimal;
+            return table.Select("", "ID").Select(r => string.Join(";", fields.Select(f => r[f].ToString()))).ToArray();
+        }
+
+        static Action<Form> Choose(string file, Action<string[]> listed = null)
+        {
+            return f =>
+            {
+                ListBox list = Ui.Field<ListBox>(f, "lbFicheros");
+                if (listed != null)
+                    listed(list.Items.Cast<string>().ToArray());
+                list.SelectedItem = file;
+                Ui.Field<Button>(f, "bAceptar").PerformClick();
+            };
+        }
+
+        [Fact]
+        public void Export_txt_writes_the_records_in_order_empties_on_Yes_and_imports_back()
+        {
+            using (Farm farm = TwoAnimals("txt"))
+            {
+                string[] before = Rows(Columns);
+
+                Assert.Equal(new[] { "EXPORTACIÓN CORRECTA. ¿DESEA ELIMINAR TODOS LOS REGISTROS DE LA BASE DE DATOS?" },
+                    farm.Click("btnExportarRegistros", DialogResult.Yes));
+
+                string file = Directory.GetFiles(farm.Folder, "*_datos_animales.txt").Single();
+                Assert.Matches(@"^\d{8}_\d{6}_datos_animales\.txt$", Path.GetFileName(file));
+                string[] lines = File.ReadAllLines(file);
+                Assert.Equal(string.Join(";", Columns), lines[0]);
+                Assert.Equal(new[] { before[1], before[0] }, lines.Skip(1).ToArray());
+                Assert.Empty(Rows("ID"));
+
+                farm.Click("btnImportarRegistros", Choose(Path.GetFileName(file)));
+                Assert.Equal(before, Rows(Columns));
+            }
+        }
+
+        [Fact]
+        public void Export_txt_refuses_a_second_file_within_the_same_second()
+        {
+            using (Farm farm = TwoAnimals("txt"))
+            {
+                for (int s = 0; s < 3; s++)
+                    File.WriteAllText(Path.Combine(farm.Folder, DateTime.Now.AddSeconds(s).ToString("yyyyMMdd_HHmmss") + "_datos_animales.txt"), "");
+
+                Assert.Equal(new[] { "EL FICHERO YA EXISTE. INTÉNTELO DENTRO DE UN SEGUNDO" }, farm.Click("btnExportarRegistros"));
+                Assert.Equal(2, Rows("ID").Length);
+            }
+        }
+
+        [Fact]
+        public void Import_txt_lists_both_kinds_of_file_and_adds_only_the_new_IDs()
+        {
+            using (Farm farm = TwoAnimals("txt"))
+            {
+                File.WriteAllLines(Path.Combine(farm.Folder, "40001_p.txt"), new[]
+                {
+                    string.Join(";", Columns),
+                    "000123456701;8100b500075bccbd;0724;ES410910000001;2026-01-01;2026-01-01;02;02;0;10;02;Luis;;02;0",
+                    "000123456703;c100b500075bccbd;0724;ES410910000001;2026-01-01;2026-01-01;02;02;1;11;02;Luis;;01;0",
+                });
+                File.WriteAllText(Path.Combine(farm.Folder, "20260101_120000_datos_animales.txt"), string.Join(";", Columns));
+                string[] listed = null;
+
+                farm.Click("btnImportarRegistros", Choose("40001_p.txt", l => listed = l));
+
+                Assert.Equal(new[] { "20260101_120000_datos_animales.txt", "40001_p.txt" }, listed);
+                Assert.Equal(new[] { "000123456701;Ana", "000123456702;Eva", "000123456703;Luis" }, Rows("ID", "Tec"));
+                Assert.Equal("1/3", farm.Text("lbRecordCount"));
+            }
+        }
+
+        [Fact]
+        public void Export_xml_writes_AsigCIAs_and_its_import_adds_the_animals_with_the_defaults()
+        {
+            using (Farm farm = TwoAnimals("xml"))
+            {
+                string[] carried = { "ID", "Iden_elec", "Pais", "NumExplo", "FNaci", "FId", "Espe", "Espe_ID", "Dupli", "Raza", "Tipo_Iden", "Tec", "Sexo" };
+                string[] before = Rows(carried);
+
+                farm.Click("btnExportarRegistros");
+
+                XNamespace ns = "http://xyz.com/2006/asigcias";
+                XElement animal = XDocument.Load(Path.Combine(farm.Folder, "AsigCIAs.xml")).Root.Elements(ns + "animal").First();
+                Assert.Equal("02", (string)animal.Attribute("c_especie_id"));
+                Assert.Equal("ES000123456701", (string)animal.Attribute("c_iden_anim"));
+                Assert.Equal(new[] { "c_raza_id=10", "c_sexo_id=02", "f_nacimiento=2026-01-01", "c_expl_iden=ES041230000001",
+                    "f_identific=2026-02-01", "c_iden_elec=8100b500075bccbd", "c_tipo_iden_id=02", "c_veterinario=Ana", "x_reidentif=3" },
+                    animal.Elements().Select(e => e.Name.LocalName + "=" + e.Value).ToArray());
+
+                farm.Toolbar(7, DialogResult.Yes);
+                Assert.Empty(Rows("ID"));
+                farm.Click("btnImportarRegistros");
+
+                Assert.Equal(new[] { "000123456701;;0", "000123456702;;0" }, Rows("ID", "Cr", "Cebo"));
+                string[] after = Rows(carried);
+                Assert.Equal(before.Select(r => r.Replace(";3;", ";0;")), after);
+            }
+        }
+    }
+}
