@@ -119,6 +119,7 @@ namespace PELVOTO.Tests
                 reader.Kill();
                 reader.WaitForExit();
             }
+            File.Delete(Port);
         }
     }
 

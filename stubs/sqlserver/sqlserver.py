@@ -101,30 +101,21 @@ class Reader:
             chunks += self.take(size)
 
     def param_value(self):
-        """One RPC parameter's TYPE_INFO and value, as a Python value."""
+        """One RPC parameter's TYPE_INFO and value: an int (INTN) or a string (NVARCHAR, NCHAR)."""
         kind = self.unpack("<B")
-        fixed = {0x30: "<B", 0x32: "<B", 0x34: "<h", 0x38: "<i", 0x7F: "<q", 0x3B: "<f", 0x3E: "<d"}
-        if kind in fixed:
-            return self.unpack(fixed[kind])
-        if kind in (0x26, 0x68, 0x6D):  # INTN, BITN, FLTN
+        if kind == 0x26:
             self.take(1)
             size = self.unpack("<B")
-            if size == 0:
-                return None
-            fmt = {0x26: {1: "<B", 2: "<h", 4: "<i", 8: "<q"}, 0x68: {1: "<B"}, 0x6D: {4: "<f", 8: "<d"}}
-            return self.unpack(fmt[kind][size])
-        if kind in (0xE7, 0xEF, 0xA7, 0xAF, 0xA5, 0xAD):  # n/var/char, var/binary
+            return None if size == 0 else self.unpack({1: "<B", 2: "<h", 4: "<i", 8: "<q"}[size])
+        if kind in (0xE7, 0xEF):
             maxlen = self.unpack("<H")
-            if kind not in (0xA5, 0xAD):
-                self.take(5)
+            self.take(5)
             if maxlen == 0xFFFF:
                 raw = self.plp()
             else:
                 size = self.unpack("<H")
                 raw = None if size == 0xFFFF else self.take(size)
-            if raw is None or kind in (0xA5, 0xAD):
-                return raw
-            return raw.decode("utf-16-le" if kind in (0xE7, 0xEF) else "cp1252")
+            return None if raw is None else raw.decode("utf-16-le")
         raise SqlError(50000, "Parameter type 0x%02X is not taken by this server." % kind)
 
 
