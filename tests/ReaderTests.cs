@@ -88,7 +88,7 @@ namespace PELVOTO.Tests
             {
                 farm.Start();
                 farm.Click("btnLeer");
-                Ui.WaitFor(() => farm.Text("txtStatus").StartsWith("1:"));
+                Ui.WaitFor(() => Ui.Field<ProgressBar>(farm.Form, "pbDescarga").Value > 0);
                 farm.Click("btnLeer");
                 Ui.WaitFor(() => (string)Ui.Field<Button>(farm.Form, "btnLeer").Tag == "0");
 
