@@ -158,11 +158,11 @@ namespace PELVOTO.Tests
                 farm.Toolbar(2);
 
                 farm.Toolbar(3, DialogResult.Yes);
-                Assert.Equal(new[] { "000000000001", "000000000003" }, Ids(Saved()));
+                Assert.Equal(new[] { "000000000001", "000000000003" }, Harness.Rows("ID"));
                 Assert.Equal("2/2", farm.Text("lbRecordCount"));
 
                 farm.Toolbar(7, DialogResult.Yes);
-                Assert.Empty(Ids(Saved()));
+                Assert.Empty(Harness.Rows("ID"));
                 Assert.Equal("0/0", farm.Text("lbRecordCount"));
             }
         }
@@ -187,9 +187,5 @@ namespace PELVOTO.Tests
             }
         }
 
-        static string[] Ids(DataTable table)
-        {
-            return Array.ConvertAll(table.Select(), r => (string)r["ID"]);
-        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,6 +39,12 @@ namespace PELVOTO.Tests
                 foreach (string sql in statements)
                     new SqlCommand(sql, cnx).ExecuteNonQuery();
             }
+        }
+
+        /// <summary>The saved records, ordered by ID, each as its fields joined with ';'.</summary>
+        public static string[] Rows(params string[] fields)
+        {
+            return OpenDatabase().TablaDatosAnimal.Select("", "ID").Select(r => string.Join(";", fields.Select(f => r[f].ToString()))).ToArray();
         }
 
         /// <summary>The record with this ID in the table that the window shows.</summary>

@@ -30,12 +30,6 @@ namespace PELVOTO.Tests
             return farm;
         }
 
-        static string[] Rows(params string[] fields)
-        {
-            DataTable table = Harness.OpenDatabase().TablaDatosAnimal;
-            return table.Select("", "ID").Select(r => string.Join(";", fields.Select(f => r[f].ToString()))).ToArray();
-        }
-
         static Action<Form> Choose(string file, Action<string[]> listed = null)
         {
             return f =>
@@ -53,7 +47,7 @@ namespace PELVOTO.Tests
         {
             using (Farm farm = TwoAnimals("txt"))
             {
-                string[] before = Rows(Columns);
+                string[] before = Harness.Rows(Columns);
 
                 Assert.Equal(new[] { "EXPORTACIÓN CORRECTA. ¿DESEA ELIMINAR TODOS LOS REGISTROS DE LA BASE DE DATOS?" },
                     farm.Click("btnExportarRegistros", DialogResult.Yes));
@@ -63,10 +57,10 @@ namespace PELVOTO.Tests
                 string[] lines = File.ReadAllLines(file);
                 Assert.Equal(string.Join(";", Columns), lines[0]);
                 Assert.Equal(new[] { before[1], before[0] }, lines.Skip(1).ToArray());
-                Assert.Empty(Rows("ID"));
+                Assert.Empty(Harness.Rows("ID"));
 
                 farm.Click("btnImportarRegistros", Choose(Path.GetFileName(file)));
-                Assert.Equal(before, Rows(Columns));
+                Assert.Equal(before, Harness.Rows(Columns));
             }
         }
 
@@ -79,7 +73,7 @@ namespace PELVOTO.Tests
                     File.WriteAllText(Path.Combine(farm.Folder, DateTime.Now.AddSeconds(s).ToString("yyyyMMdd_HHmmss") + "_datos_animales.txt"), "");
 
                 Assert.Equal(new[] { "EL FICHERO YA EXISTE. INTÉNTELO DENTRO DE UN SEGUNDO" }, farm.Click("btnExportarRegistros"));
-                Assert.Equal(2, Rows("ID").Length);
+                Assert.Equal(2, Harness.Rows("ID").Length);
             }
         }
 
@@ -100,7 +94,7 @@ namespace PELVOTO.Tests
                 farm.Click("btnImportarRegistros", Choose("40001_p.txt", l => listed = l));
 
                 Assert.Equal(new[] { "20260101_120000_datos_animales.txt", "40001_p.txt" }, listed);
-                Assert.Equal(new[] { "000123456701;Ana", "000123456702;Eva", "000123456703;Luis" }, Rows("ID", "Tec"));
+                Assert.Equal(new[] { "000123456701;Ana", "000123456702;Eva", "000123456703;Luis" }, Harness.Rows("ID", "Tec"));
                 Assert.Equal("1/3", farm.Text("lbRecordCount"));
             }
         }
@@ -111,7 +105,7 @@ namespace PELVOTO.Tests
             using (Farm farm = TwoAnimals("xml"))
             {
                 string[] carried = { "ID", "Iden_elec", "Pais", "NumExplo", "FNaci", "FId", "Espe", "Espe_ID", "Dupli", "Raza", "Tipo_Iden", "Tec", "Sexo" };
-                string[] before = Rows(carried);
+                string[] before = Harness.Rows(carried);
 
                 farm.Click("btnExportarRegistros");
 
@@ -124,11 +118,11 @@ namespace PELVOTO.Tests
                     animal.Elements().Select(e => e.Name.LocalName + "=" + e.Value).ToArray());
 
                 farm.Toolbar(7, DialogResult.Yes);
-                Assert.Empty(Rows("ID"));
+                Assert.Empty(Harness.Rows("ID"));
                 farm.Click("btnImportarRegistros");
 
-                Assert.Equal(new[] { "000123456701;;0", "000123456702;;0" }, Rows("ID", "Cr", "Cebo"));
-                string[] after = Rows(carried);
+                Assert.Equal(new[] { "000123456701;;0", "000123456702;;0" }, Harness.Rows("ID", "Cr", "Cebo"));
+                string[] after = Harness.Rows(carried);
                 Assert.Equal(before.Select(r => r.Replace(";3;", ";0;")), after);
             }
         }
