@@ -1415,6 +1415,8 @@ namespace PELVOTO
 						row["espe"] = Espe.ToString("00");
 						row["dupli"] = dupli;
                         managerDatos.EndCurrentEdit();
+                        // Mono's bound controls miss the new row's computed ID until the list is refreshed.
+                        ((System.Windows.Forms.CurrencyManager)managerDatos).Refresh();
 					}
 					else
 					{

@@ -144,6 +144,7 @@ namespace PELVOTO.Tests
                 farm.Start();
                 farm.Read(Tag1);
                 Assert.Empty(Ui.WaitFor(() => farm.Text("lbRecordCount") == "1/1"));
+                Assert.Equal("0724-000123456701", farm.Text("txtI_ID"));
                 farm.Read(Tag2);
                 Assert.Empty(Ui.WaitFor(() => farm.Text("lbRecordCount") == "2/2"));
 
