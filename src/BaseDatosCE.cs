@@ -55,14 +55,15 @@ namespace PELVOTO
 			catch (SqlCeException exc)
 			{
 				// An error that names Cebo is taken to mean the existing table has no Cebo column.
-				// In that case the database file is deleted and the table is rebuilt empty, so
-				// every stored record is lost.
+				// In that case the database file is deleted, created again and the table is rebuilt
+				// empty, so every stored record is lost. Any other error is passed on.
 				if (exc.Message.IndexOf("Cebo") >= 0)
 				{ //Al no tener el parámetro Cebo, asumimos que se tiene la versión antigua de la BBDD
 					if (File.Exists(dbFile))
 					{
 						cnx.Close();
 						File.Delete(dbFile);
+						CreateDatabase();
 						Connect();
 						CreateTable("DatosAnimal",
 										"ID NChar(12) PRIMARY KEY",
@@ -83,6 +84,8 @@ namespace PELVOTO
 						LoadData();
 					}
 				}
+				else
+					throw;
 			}
 		}
 
@@ -90,8 +93,8 @@ namespace PELVOTO
 		{
 			if (!File.Exists(dbFile))
 			{
-				SqlCeEngine eng = new SqlCeEngine("Data Source = " + dbFile);
-				eng.CreateDatabase();
+				using (SqlCeEngine eng = new SqlCeEngine("Data Source = " + dbFile))
+					eng.CreateDatabase();
 			}
 		}
 

@@ -71,7 +71,7 @@ namespace PELVOTO
 			{
 				// Error 207 is an invalid column name. When it names Cebo, the table lacks that
 				// column and is dropped, recreated and loaded again, which discards all existing
-				// rows.
+				// rows. Any other error is passed on.
 				if (ex.Number == 207 && ex.Message.IndexOf("Cebo") >= 0)
 				{	// Una actualizacion del programa con un campo añadido en la tabla DatosAnimal, borramos y creamos la tabla con el nuevo campo
 					DeleteTable("DatosAnimal");
@@ -94,6 +94,8 @@ namespace PELVOTO
 						);
 					LoadData();
 				}
+				else
+					throw;
 			}
 		}
 
@@ -296,17 +298,19 @@ namespace PELVOTO
 			get { return dsTabla.Tables["DatosAnimal"]; }
 		}
 
-		public void Update()
+		public bool Update()
 		{
 			try{
-                // A SqlException stops the update and is shown, not rethrown. Rows already saved
-                // are accepted, and the failing row and any after it stay pending.
+                // A SqlException stops the update, is shown, not rethrown, and gives false. Rows
+                // already saved are accepted, and the failing row and any after it stay pending.
                 daTabla.Update(dsTabla, "DatosAnimal");
             }
             catch (SqlException ex)
             {
                 MessageBox.Show(ex.Message, "Update", MessageBoxButtons.OK, MessageBoxIcon.Stop, MessageBoxDefaultButton.Button1);
+                return false;
             }
+            return true;
 		}
 		
 	}

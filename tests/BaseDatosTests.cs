@@ -46,6 +46,26 @@ namespace PELVOTO.Tests
         }
 
         [Fact]
+        public void Both_stores_pass_on_a_load_error_that_is_not_a_missing_Cebo()
+        {
+            string noSexo = OldTable.Replace("Sexo NChar(20)", "Cebo Int");
+            string folder = Harness.NewFolder();
+            string file = Path.Combine(folder, "Datos.sdf");
+            new SqlCeEngine("Data Source = " + file).CreateDatabase();
+            using (SqlCeConnection cnx = new SqlCeConnection("Data Source = " + file))
+            {
+                cnx.Open();
+                new SqlCeCommand(noSexo, cnx).ExecuteNonQuery();
+            }
+            Assert.Throws<SqlCeException>(() => new BaseDatosCE(folder, "Datos"));
+
+            Harness.DropDatabase();
+            Harness.OpenDatabase();
+            Harness.Sql("BDSGAG", "DROP TABLE DatosAnimal", noSexo);
+            Assert.Equal(207, Assert.Throws<SqlException>(() => Harness.OpenDatabase()).Number);
+        }
+
+        [Fact]
         public void BaseDatosWin_creates_BDSGAG_and_a_second_one_sees_what_Update_saved()
         {
             Harness.DropDatabase();

@@ -5,7 +5,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public sealed class SqlCeEngine
+    public sealed class SqlCeEngine : IDisposable
     {
         readonly string connectionString;
 
@@ -19,6 +19,8 @@ namespace System.Data.SqlServerCe
         {
             SqlCeException.Run(() => { SqliteConnection.CreateFile(SqlCeConnection.DataSourceOf(connectionString)); return 0; });
         }
+
+        public void Dispose() { }
     }
 
     public sealed class SqlCeConnection : DbConnection
@@ -29,7 +31,8 @@ namespace System.Data.SqlServerCe
         public SqlCeConnection(string connectionString)
         {
             this.connectionString = connectionString;
-            Inner = new SqliteConnection("Data Source=" + DataSourceOf(connectionString));
+            // As with SQL Server Compact, opening a file that is not there fails.
+            Inner = new SqliteConnection("Data Source=" + DataSourceOf(connectionString) + ";FailIfMissing=True");
         }
 
         // A Windows path such as \Program\Datos.sdf names the same file here.
