@@ -91,13 +91,16 @@ namespace PELVOTO
             }
 
             // Size caps the packet length, and when no stop marker closed the packet it alone
-            // defines it. Example: start "$", no stop, Size 4, buffer "$ABCDxyz" gives "ABCD".
+            // defines it. Example: start "$", no stop, Size 4, buffer "$ABCDxyz" gives "ABCD". With
+            // fewer than Size characters after the start, it waits for more data.
             if (size > 0 && start_pos >= 0)
             {
                 if (dataLength == 0 || dataLength > size)
                 {
                     dataLength = size;
                     stop_pos = start_pos + dataLength;
+                    if (stop_pos > buffer.Length)
+                        dataLength = 0;
                 }
             }
 
@@ -108,7 +111,7 @@ namespace PELVOTO
 
                 if (stop_pos < buffer.Length)
                 {
-                    buffer = buffer.Remove(0, stop_pos - 1);
+                    buffer = buffer.Remove(0, stop_pos);
                 }
                 else
                 {

@@ -29,7 +29,7 @@ namespace PELVOTO
 								record.Substring(10, 2) + ":" +
 								record.Substring(12, 2) + ":" +
 								record.Substring(14, 2);
-				fecha = DateTime.ParseExact(sDate, "dd/MM/yyyy HH:mm:ss", null);
+				fecha = DateTime.ParseExact(sDate, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch (Exception)
 			{

@@ -70,18 +70,21 @@ namespace PELVOTO
                 if (Str.Length >= 8 && Str.Substring(0, 4) == "?NRF")
                 {
                     // The function number of the reply is kept so callers can check it matches the
-                    // command they sent, since a stale or unsolicited packet may arrive.
-                    this.funcion = int.Parse(Str.Substring(4, 2));
+                    // command they sent, since a stale or unsolicited packet may arrive. A live
+                    // reading keeps its number and data apart, so a reply is not overwritten.
+                    int funcion = int.Parse(Str.Substring(4, 2));
+                    if (funcion != 99)
+                        this.funcion = funcion;
                     if (Str.Substring(6, 2) == "OK")
                     {
-                        this.rcvData = "";
+                        string data = "";
                         if (Str.Length > 8)
                         {
-                            this.rcvData = Str.Substring(8, Str.Length - 8);
+                            data = Str.Substring(8, Str.Length - 8);
                         }
                         // Function 99 is an unsolicited live reading. It must not signal evRcv, or
                         // a pending command would accept it as its reply.
-                        if (this.funcion == 99)
+                        if (funcion == 99)
                         {
                             // Ciclo de punteo en real time
                             if (this.parent is IRecordProgress && this.parent is Control)
@@ -93,20 +96,21 @@ namespace PELVOTO
                                     // Live readings are marshalled to the UI thread with
                                     // BeginInvoke when the parent is a control called from another
                                     // thread.
-                                    c.BeginInvoke(new realTimeEvent(irp.DoRealTimeRecord), new object[] { this.rcvData });
+                                    c.BeginInvoke(new realTimeEvent(irp.DoRealTimeRecord), new object[] { data });
                                 }
                                 else
                                 {
-                                    irp.DoRealTimeRecord(this.rcvData);
+                                    irp.DoRealTimeRecord(data);
                                 }
                             }
                             else if (this.OnRealTimeRecord != null)
                             {
-                                this.OnRealTimeRecord(this.rcvData);
+                                this.OnRealTimeRecord(data);
                             }
                         }
                         else
                         {
+                            this.rcvData = data;
                             this.rcvOk = true;
                             this.evRcv.Set();
                         }
@@ -361,11 +365,10 @@ namespace PELVOTO
             {
                 try
                 {
-                    // Reshapes ddMMyyHHmmss into dd/MM/yy HH:mm:ss for DateTime.Parse. The result
-                    // therefore depends on the current culture's date order. A short reply throws
-                    // and returns false.
+                    // Reshapes ddMMyyHHmmss into dd/MM/yy HH:mm:ss and reads it in that order,
+                    // whatever the current culture. A short reply throws and returns false.
                     this.rcvData = this.rcvData.Substring(0, 2) + "/" + this.rcvData.Substring(2, 2) + "/" + this.rcvData.Substring(4, 2) + " " + this.rcvData.Substring(6, 2) + ":" + this.rcvData.Substring(8, 2) + ":" + this.rcvData.Substring(10, 2);
-                    hora = DateTime.Parse(this.rcvData);
+                    hora = DateTime.ParseExact(this.rcvData, "dd/MM/yy HH:mm:ss", CultureInfo.InvariantCulture);
                     return this.rcvOk;
                 }
                 catch (Exception)

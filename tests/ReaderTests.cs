@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Ports;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -114,17 +117,20 @@ namespace PELVOTO.Tests
         public void Fecha_Hora_sets_the_readers_clock_to_now()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+            // A culture whose date order differs from the reader's.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             try
             {
                 using (Farm farm = new Farm().WithReader())
                 {
                     farm.Start();
                     Assert.True(Lector(farm).SetTime(new DateTime(2020, 5, 6, 7, 8, 9)));
+                    DateTime clock = DateTime.MinValue;
+                    Assert.True(Lector(farm).GetTime(ref clock));
+                    Assert.Equal(new DateTime(2020, 5, 6), clock.Date);
 
                     farm.Click("btnFechHor");
 
-                    DateTime clock = DateTime.MinValue;
                     Assert.True(Lector(farm).GetTime(ref clock));
                     Assert.InRange(clock, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
                     Assert.Equal("OK al actualizar FECHA-HORA", farm.Text("txtStatus"));
@@ -187,6 +193,24 @@ namespace PELVOTO.Tests
             Info.SplitRecord("0001999999999999" + Tag1, ref full, ref index, ref date, ref id, ref country, ref animal, ref dupli, ref species, ref reserved);
             Assert.Equal(DateTime.Today, date);
             Assert.False(Info.SplitRealTimeRecord("ZZZZZZZZZZZZZZZZ", ref full, ref id, ref country, ref animal, ref dupli, ref species, ref reserved));
+        }
+
+        static List<string> Packets(string start, string stop, int size, string received)
+        {
+            ComDataPacket packet = new ComDataPacket(new SerialPort()) { StartString = start, StopString = stop, Size = size };
+            List<string> seen = new List<string>();
+            packet.OnPacket += seen.Add;
+            typeof(ComDataPacket).GetField("buffer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(packet, received);
+            for (int i = 0; i < 5 && (bool)Ui.Call(packet, "procesarBuffer"); i++) ;
+            return seen;
+        }
+
+        [Fact]
+        public void ComDataPacket_takes_each_packet_once_and_waits_for_a_short_one()
+        {
+            Assert.Equal(new[] { "A", "B" }, Packets("", "\u0003", 0, "A\u0003B\u0003"));
+            Assert.Equal(new[] { "A", "B" }, Packets("", "", 1, "AB"));
+            Assert.Empty(Packets("\u0002", "", 4, "\u0002AB"));
         }
     }
 }
