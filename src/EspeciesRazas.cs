@@ -86,7 +86,7 @@ namespace PELVOTO
 			string id="";
 			try
 			{
-				fs=new System.IO.FileStream(fichero,System.IO.FileMode.Open);
+				fs=new System.IO.FileStream(fichero,System.IO.FileMode.Open,System.IO.FileAccess.Read);
 				reader=new System.Xml.XmlTextReader(fs);
 				reader.XmlResolver=null;
 				reader.MoveToContent();
@@ -127,7 +127,7 @@ namespace PELVOTO
 			string idRaza="";
 			try
 			{
-				fs=new System.IO.FileStream(fichero,System.IO.FileMode.Open);
+				fs=new System.IO.FileStream(fichero,System.IO.FileMode.Open,System.IO.FileAccess.Read);
 				reader=new System.Xml.XmlTextReader(fs);
 				reader.XmlResolver=null;
 				reader.MoveToContent();

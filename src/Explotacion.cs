@@ -29,7 +29,7 @@ namespace PELVOTO
             {
                 // A missing or unreadable file is swallowed and leaves the list empty, which turns
                 // validation off.
-                inputStream = new FileStream(fichero, FileMode.Open);
+                inputStream = new FileStream(fichero, FileMode.Open, FileAccess.Read);
                 reader = new XmlTextReader(inputStream);
                 reader.MoveToContent();
 
@@ -38,9 +38,8 @@ namespace PELVOTO
                     switch (reader.Name)
                     {
                         case "codigo":
-                            // StringDictionary.Add throws on a duplicate code, which ends loading
-                            // at that point and keeps only the codes read so far.
-                            this.municipios.Add(reader.ReadString(), "");
+                            // A code listed twice is kept once and loading goes on.
+                            this.municipios[reader.ReadString()] = "";
                             break;
                         default:
                             break;
@@ -90,9 +89,8 @@ namespace PELVOTO
                 // Provincia
                 try
                 {
-                    // int.Parse accepts signs and surrounding spaces, so this checks that the
-                    // value parses rather than strictly that it is all digits.
-                    int.Parse(explotacion.Substring(2, 2));
+                    // NumberStyles.None takes digits alone: no sign and no surrounding spaces.
+                    int.Parse(explotacion.Substring(2, 2), System.Globalization.NumberStyles.None);
                 }
                 catch (Exception)
                 {
@@ -102,7 +100,7 @@ namespace PELVOTO
                 // Municipio
                 try
                 {
-                    int.Parse(explotacion.Substring(4, 3));
+                    int.Parse(explotacion.Substring(4, 3), System.Globalization.NumberStyles.None);
                 }
                 catch (Exception)
                 {
@@ -112,7 +110,7 @@ namespace PELVOTO
                 // Código
                 try
                 {
-                    int.Parse(explotacion.Substring(7, 7));
+                    int.Parse(explotacion.Substring(7, 7), System.Globalization.NumberStyles.None);
                 }
                 catch (Exception)
                 {

@@ -14,7 +14,7 @@ namespace PELVOTO
         SerializableDictionary<int, string> paises;
         public ISOCountryDictionary(string appPath)
         {
-            System.IO.StreamReader reader;
+            System.IO.StreamReader reader = null;
             try
             {
                 XmlSerializer deserializer = new XmlSerializer(typeof(SerializableDictionary<int, string>));
@@ -27,6 +27,8 @@ namespace PELVOTO
                 // Any load failure leaves the map null. Lookups then return "" or -1 instead of
                 // throwing.
                 paises = null;
+                if (reader != null)
+                    reader.Close();
             }
         }
 

@@ -70,7 +70,7 @@ namespace PELVOTO
 
             try
             {
-                inputStream = new FileStream(fichero, FileMode.Open);
+                inputStream = new FileStream(fichero, FileMode.Open, FileAccess.Read);
                 reader = new XmlTextReader(inputStream);
                 reader.MoveToContent();
                 // Pairs depend on document order. Each d_tipo_iden is paired with the most recent
