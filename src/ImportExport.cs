@@ -157,9 +157,9 @@ namespace PELVOTO
 				int indice;
 				string nombreasigcias;
 				string valorasigcias;
-				// With all fields present, numero is at most 9, matching the schema positions 0 to
-				// 8 in ToAsigCias.
-				for(int i=0; i<numero; i++)
+				// Every schema position 0 to 8 in ToAsigCias is tried, whichever fields the table
+				// holds; numero is at most 9.
+				for(int i=0; i<9; i++)
 				{
 					nombreasigcias=ToAsigCias(i, campos, out indice, valores, out valorasigcias, numero);
 					if (nombreasigcias!="" && indice!=-1)
@@ -325,11 +325,11 @@ namespace PELVOTO
 								tabla.LoadDataRow(nuevaFila.ItemArray, false);
 							}
 						}
-						sr.Close();
 					}
 				}
 				finally
 				{
+					sr.Close();
 					// Constraints paused by BeginLoadData are checked again here, so EndLoadData
 					// can throw.
 					tabla.EndLoadData();
@@ -387,6 +387,8 @@ namespace PELVOTO
                     tabla.BeginLoadData();
                     xml.MoveToContent();
 
+                    // ReadString leaves the reader on the element's end tag, so Read then reaches
+                    // the next element whether or not whitespace stands between them.
                     while (xml.Read())
                     {
                         switch (xml.Name)
@@ -413,27 +415,27 @@ namespace PELVOTO
                                 break;
 
                             case "c_raza_id":
-                                nuevaFila["Raza"] = xml.ReadElementString();
+                                nuevaFila["Raza"] = xml.ReadString();
                                 break;
 
                             case "c_sexo_id":
-                                nuevaFila["Sexo"] = xml.ReadElementString();
+                                nuevaFila["Sexo"] = xml.ReadString();
                                 break;
 
                             case "f_nacimiento":
-                                nuevaFila["FNaci"] = xml.ReadElementString();
+                                nuevaFila["FNaci"] = xml.ReadString();
                                 break;
 
                             case "c_expl_iden":
-                                nuevaFila["NumExplo"] = xml.ReadElementString();
+                                nuevaFila["NumExplo"] = xml.ReadString();
                                 break;
 
                             case "f_identific":
-                                nuevaFila["FId"] = xml.ReadElementString();
+                                nuevaFila["FId"] = xml.ReadString();
                                 break;
 
                             case "c_iden_elec":
-                                nuevaFila["Iden_elec"] = xml.ReadElementString();
+                                nuevaFila["Iden_elec"] = xml.ReadString();
                                 // Only when decoding succeeds are ID, Pais, espe and dupli taken
                                 // from the code; otherwise they keep their defaults.
                                 if (Info.SplitRealTimeRecord(Info.InvertCode((string)nuevaFila["Iden_elec"]), ref digits40, ref digits, ref country, ref dupli, ref secuencia, ref numero, ref espe_id))
@@ -449,20 +451,19 @@ namespace PELVOTO
                                 break;
 
                             case "c_tipo_iden_id":
-                                nuevaFila["Tipo_iden"] = xml.ReadElementString();
+                                nuevaFila["Tipo_iden"] = xml.ReadString();
                                 break;
 
                             case "c_veterinario":
-                                nuevaFila["Tec"] = xml.ReadElementString();
+                                nuevaFila["Tec"] = xml.ReadString();
                                 break;
                         }
                     }
-
-                    xml.Close();
-                    sr.Close();
                 }
                 finally
                 {
+                    xml.Close();
+                    sr.Close();
                     tabla.EndLoadData();
                 }
             }

@@ -10,6 +10,12 @@ namespace PELVOTO.Tests
 {
     public class ImportExportTests
     {
+        /// <summary>One animal, as another program may write it: no whitespace between the elements.</summary>
+        internal const string CompactAsigCias = "<?xml version=\"1.0\" encoding=\"utf-8\"?><asigcias xmlns=\"http://xyz.com/2006/asigcias\">"
+            + "<animal c_especie_id=\"02\" c_iden_anim=\"ES000123456701\"><c_raza_id>11</c_raza_id><c_sexo_id>01</c_sexo_id>"
+            + "<f_nacimiento>2025-03-04</f_nacimiento><c_expl_iden>ES110120000007</c_expl_iden><f_identific>2025-05-06</f_identific>"
+            + "<c_iden_elec>8100b500075bccbd</c_iden_elec><c_tipo_iden_id>01</c_tipo_iden_id><c_veterinario>Eva</c_veterinario></animal></asigcias>";
+
         static readonly string[] Columns = { "ID", "Iden_elec", "Pais", "NumExplo", "FNaci", "FId", "Espe", "Espe_ID", "Dupli", "Raza", "Tipo_Iden", "Tec", "Cr", "Sexo", "Cebo" };
 
         /// <summary>Two animals, the second of an earlier farm code, so that it comes first in the export.</summary>
@@ -125,6 +131,38 @@ namespace PELVOTO.Tests
                 string[] after = Harness.Rows(carried);
                 Assert.Equal(before.Select(r => r.Replace(";3;", ";0;")), after);
             }
+        }
+
+        [Fact]
+        public void Import_xml_reads_every_field_of_a_file_without_whitespace()
+        {
+            using (Farm farm = new Farm().WithReader())
+            {
+                farm.Config.TipoFichero = "xml";
+                farm.Config.Save();
+                File.WriteAllText(Path.Combine(farm.Folder, "AsigCIAs.xml"), CompactAsigCias);
+                farm.Start();
+
+                Assert.Empty(farm.Click("btnImportarRegistros"));
+
+                Assert.Equal(new[] { "000123456701;11;01;2025-03-04;ES110120000007;2025-05-06;8100b500075bccbd;01;Eva" },
+                    Harness.Rows("ID", "Raza", "Sexo", "FNaci", "NumExplo", "FId", "Iden_elec", "Tipo_Iden", "Tec"));
+            }
+        }
+
+        [Fact]
+        public void Export_xml_writes_each_schema_field_that_the_table_holds()
+        {
+            DataTable table = new DataTable();
+            foreach (string column in new[] { "ID", "Pais", "Espe_ID", "Raza", "Tec" })
+                table.Columns.Add(column);
+            table.Rows.Add("000123456701", "0724", "02", "10", "Ana");
+            string folder = Harness.NewFolder();
+
+            ImportExport.Export2Xml(folder, table);
+
+            XElement animal = XDocument.Load(Path.Combine(folder, "AsigCIAs.xml")).Root.Elements().Single();
+            Assert.Equal(new[] { "c_raza_id=10", "c_veterinario=Ana" }, animal.Elements().Select(e => e.Name.LocalName + "=" + e.Value).ToArray());
         }
     }
 }
