@@ -122,9 +122,9 @@ namespace PELVOTO
 			{
 				cbPuerto.Items.Add(sPorts[i]);
 			}
-			// This assumes GetPortNames returned at least one port. With none, setting index 0
-			// throws.
-			cbPuerto.SelectedIndex = 0;
+			// The first port is selected when GetPortNames returned any.
+			if (cbPuerto.Items.Count > 0)
+				cbPuerto.SelectedIndex = 0;
 		}
 
 		/// <summary>
@@ -1167,6 +1167,9 @@ namespace PELVOTO
 					System.Windows.Forms.MessageBoxButtons.OK, 
 					System.Windows.Forms.MessageBoxIcon.Exclamation, 
 					System.Windows.Forms.MessageBoxDefaultButton.Button1);
+				// Without the database and its binding manager the window can't work, so it closes.
+				if (managerDatos == null)
+					this.Close();
 			}
 			finally
 			{
@@ -1277,8 +1280,7 @@ namespace PELVOTO
 					txtStatus.Text = "Importando Ficheros TXT ...";
 					this.Update();
 					ImportExport.ImportFromTxt(lastDownloadedRecords, dbData.TablaDatosAnimal);
-					SaveDatos();
-					txtStatus.Text = "Fin Importación de Ficheros TXT";
+					txtStatus.Text = SaveDatos() ? "Fin Importación de Ficheros TXT" : "Error Importación de Ficheros TXT";
 				}
 				catch(System.Exception ex)
 				{
@@ -1444,13 +1446,16 @@ namespace PELVOTO
 			}
 		}
 
-		private void SaveDatos()
+		/// <summary>
+		/// Returns false when the save failed; the error has then been shown.
+		/// </summary>
+		private bool SaveDatos()
 		{
 			try
 			{
                 if (managerDatos.Position >= 0)
                     managerDatos.EndCurrentEdit();
-				dbData.Update();
+				return dbData.Update();
 			}
 			catch(Exception ex)
 			{
@@ -1459,6 +1464,7 @@ namespace PELVOTO
 					System.Windows.Forms.MessageBoxButtons.OK, 
 					System.Windows.Forms.MessageBoxIcon.Stop, 
 					System.Windows.Forms.MessageBoxDefaultButton.Button1);
+				return false;
 			}
 		}
 
@@ -1837,8 +1843,7 @@ namespace PELVOTO
 								this.Update();
 								this.txtStFich.Text = "Importando Ficheros TXT ...";
 								ImportExport.ImportFromTxt(pathApp + "\\" + fOpenFile1.FileName, this.dbData.TablaDatosAnimal);
-								SaveDatos();
-								this.txtStFich.Text = "Fin Importación de Ficheros TXT";
+								this.txtStFich.Text = SaveDatos() ? "Fin Importación de Ficheros TXT" : "Error Importación de Ficheros TXT";
 							}
 							fOpenFile1 = null;
 						}
@@ -1854,8 +1859,7 @@ namespace PELVOTO
 						{
 							this.txtStFich.Text = "Importando Ficheros XML ...";
 							ImportExport.ImportFromXml(pathApp, this.dbData.TablaDatosAnimal, cfg);
-							SaveDatos();
-							this.txtStFich.Text = "Fin Importación de Ficheros XML";
+							this.txtStFich.Text = SaveDatos() ? "Fin Importación de Ficheros XML" : "Error Importación de Ficheros XML";
 						}
 						catch(System.Exception ex)
 						{
@@ -1953,6 +1957,9 @@ namespace PELVOTO
 
 		private void FPrin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			// With no database, as after a failed start, there is nothing to save.
+			if (this.managerDatos == null)
+				return;
 			if (this.managerDatos.Position >= 0)
 			{
                 System.Data.DataRowView drv = ((System.Data.DataRowView)managerDatos.Current);
@@ -1986,7 +1993,8 @@ namespace PELVOTO
 				}
 				else if (res == System.Windows.Forms.DialogResult.Yes)
 				{
-					SaveDatos();
+					// A save that fails keeps the form open, so the changes are not lost.
+					e.Cancel = !SaveDatos();
 				}
 			}
 		}

@@ -1,5 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -32,6 +35,49 @@ namespace PELVOTO.Tests
                 Assert.Empty(farm.Start());
                 Assert.True(farm.Form.Visible);
                 Assert.Equal("0/0", farm.Text("lbRecordCount"));
+            }
+        }
+
+        [Fact]
+        public void Start_without_the_database_shows_why_and_closes_the_window()
+        {
+            using (Farm farm = new Farm().WithReader())
+            {
+                farm.Config.SqlServerName = "localhost,1";
+                farm.Config.Save();
+
+                Assert.Single(farm.Start(DialogResult.OK));
+                Assert.False(farm.Form.Visible);
+            }
+        }
+
+        [Fact]
+        public void Start_and_Configure_read_data_files_that_another_reader_holds_open()
+        {
+            using (Farm farm = new Farm().WithReader())
+            {
+                FileStream[] held = new[] { "Co_Especie.xml", "Co_Razas.xml", "Co_Tipo_Cias.xml", "municipiosAndalucia.xml" }
+                    .Select(f => new FileStream(Path.Combine(farm.Folder, f), FileMode.Open, FileAccess.Read, FileShare.Read)).ToArray();
+                try
+                {
+                    Assert.Empty(farm.Start());
+                    int tipos = 0;
+                    var seen = farm.Toolbar(5, (Action<Form>)(f =>
+                    {
+                        tipos = Ui.Field<ComboBox>(f, "cmbCias").Items.Count;
+                        Set(f, "txtIDEx", "ES999990000001");
+                        Guardar(f);
+                        f.Close();
+                    }));
+
+                    Assert.Equal(3, tipos);
+                    Assert.Equal("NO SE ENCUENTRA LA PAREJA MUNICIPIO - PROVINCIA EN LA BASE DE DATOS: 99999", seen[1]);
+                }
+                finally
+                {
+                    foreach (FileStream f in held)
+                        f.Close();
+                }
             }
         }
 
@@ -184,6 +230,27 @@ namespace PELVOTO.Tests
                 Ui.Run(() => Ui.Call(farm.Form, "FPrin_Closing", farm.Form, closing), DialogResult.Yes);
                 Assert.False(closing.Cancel);
                 Assert.Equal("Luis", Saved().Rows[0]["Tec"]);
+            }
+        }
+
+        [Fact]
+        public void A_save_that_fails_is_told_by_the_import_and_Yes_on_closing_stays_open()
+        {
+            using (Farm farm = new Farm().WithReader())
+            {
+                farm.Config.TipoFichero = "xml";
+                farm.Config.Save();
+                File.WriteAllText(Path.Combine(farm.Folder, "AsigCIAs.xml"), ImportExportTests.CompactAsigCias);
+                farm.Start();
+                // Another program has saved the same animal in the meantime.
+                Harness.Sql("BDSGAG", "INSERT INTO DatosAnimal (ID, Tec) VALUES ('000123456701', 'Luis')");
+
+                Assert.Single(farm.Click("btnImportarRegistros"));
+                Assert.Equal("Error Importación de Ficheros XML", farm.Text("txtStFich"));
+
+                CancelEventArgs closing = new CancelEventArgs();
+                Assert.Equal(2, Ui.Run(() => Ui.Call(farm.Form, "FPrin_Closing", farm.Form, closing), DialogResult.Yes).Count);
+                Assert.True(closing.Cancel);
             }
         }
 

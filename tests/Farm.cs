@@ -107,7 +107,8 @@ namespace PELVOTO.Tests
 
         public void Dispose()
         {
-            if (Form != null)
+            // A window that closed itself has already let the reader go.
+            if (Form != null && !Form.IsDisposed)
             {
                 RF4000 lector = Ui.Field<RF4000>(Form, "lector");
                 lector.Connected = false;
