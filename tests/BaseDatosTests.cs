@@ -12,6 +12,21 @@ namespace PELVOTO.Tests
             + "NumExplo NChar(20), FNaci NChar(20), FId NChar(20), Espe NChar(2), Espe_ID NChar(2), Dupli Int, "
             + "Raza NChar(20), Tipo_Iden NChar(20), Tec NChar(20), Cr NChar(20), Sexo NChar(20))";
 
+        /// <summary>A folder whose Datos.sdf has run these statements.</summary>
+        static string StoreFolder(params string[] statements)
+        {
+            string folder = Harness.NewFolder();
+            string file = Path.Combine(folder, "Datos.sdf");
+            new SqlCeEngine("Data Source = " + file).CreateDatabase();
+            using (SqlCeConnection cnx = new SqlCeConnection("Data Source = " + file))
+            {
+                cnx.Open();
+                foreach (string sql in statements)
+                    new SqlCeCommand(sql, cnx).ExecuteNonQuery();
+            }
+            return folder;
+        }
+
         [Fact]
         public void BaseDatosCE_keeps_a_record_for_the_next_store_on_the_same_folder()
         {
@@ -29,15 +44,7 @@ namespace PELVOTO.Tests
         [Fact]
         public void BaseDatosCE_rebuilds_an_old_table_without_Cebo()
         {
-            string folder = Harness.NewFolder();
-            string file = Path.Combine(folder, "Datos.sdf");
-            new SqlCeEngine("Data Source = " + file).CreateDatabase();
-            using (SqlCeConnection cnx = new SqlCeConnection("Data Source = " + file))
-            {
-                cnx.Open();
-                new SqlCeCommand(OldTable, cnx).ExecuteNonQuery();
-                new SqlCeCommand("INSERT INTO DatosAnimal (ID) VALUES ('000000000001')", cnx).ExecuteNonQuery();
-            }
+            string folder = StoreFolder(OldTable, "INSERT INTO DatosAnimal (ID) VALUES ('000000000001')");
 
             BaseDatosCE store = new BaseDatosCE(folder, "Datos");
 
@@ -49,14 +56,7 @@ namespace PELVOTO.Tests
         public void Both_stores_pass_on_a_load_error_that_is_not_a_missing_Cebo()
         {
             string noSexo = OldTable.Replace("Sexo NChar(20)", "Cebo Int");
-            string folder = Harness.NewFolder();
-            string file = Path.Combine(folder, "Datos.sdf");
-            new SqlCeEngine("Data Source = " + file).CreateDatabase();
-            using (SqlCeConnection cnx = new SqlCeConnection("Data Source = " + file))
-            {
-                cnx.Open();
-                new SqlCeCommand(noSexo, cnx).ExecuteNonQuery();
-            }
+            string folder = StoreFolder(noSexo);
             Assert.Throws<SqlCeException>(() => new BaseDatosCE(folder, "Datos"));
 
             Harness.DropDatabase();
