@@ -236,12 +236,8 @@ namespace PELVOTO.Tests
         [Fact]
         public void A_save_that_fails_is_told_by_the_import_and_Yes_on_closing_stays_open()
         {
-            using (Farm farm = new Farm().WithReader())
+            using (Farm farm = ImportExportTests.CompactAsigCiasFarm())
             {
-                farm.Config.TipoFichero = "xml";
-                farm.Config.Save();
-                File.WriteAllText(Path.Combine(farm.Folder, "AsigCIAs.xml"), ImportExportTests.CompactAsigCias);
-                farm.Start();
                 // Another program has saved the same animal in the meantime.
                 Harness.Sql("BDSGAG", "INSERT INTO DatosAnimal (ID, Tec) VALUES ('000123456701', 'Luis')");
 

@@ -16,6 +16,17 @@ namespace PELVOTO.Tests
             + "<f_nacimiento>2025-03-04</f_nacimiento><c_expl_iden>ES110120000007</c_expl_iden><f_identific>2025-05-06</f_identific>"
             + "<c_iden_elec>8100b500075bccbd</c_iden_elec><c_tipo_iden_id>01</c_tipo_iden_id><c_veterinario>Eva</c_veterinario></animal></asigcias>";
 
+        /// <summary>A started farm whose files go as XML, with CompactAsigCias in its folder.</summary>
+        internal static Farm CompactAsigCiasFarm()
+        {
+            Farm farm = new Farm().WithReader();
+            farm.Config.TipoFichero = "xml";
+            farm.Config.Save();
+            File.WriteAllText(Path.Combine(farm.Folder, "AsigCIAs.xml"), CompactAsigCias);
+            farm.Start();
+            return farm;
+        }
+
         static readonly string[] Columns = { "ID", "Iden_elec", "Pais", "NumExplo", "FNaci", "FId", "Espe", "Espe_ID", "Dupli", "Raza", "Tipo_Iden", "Tec", "Cr", "Sexo", "Cebo" };
 
         /// <summary>Two animals, the second of an earlier farm code, so that it comes first in the export.</summary>
@@ -136,13 +147,8 @@ namespace PELVOTO.Tests
         [Fact]
         public void Import_xml_reads_every_field_of_a_file_without_whitespace()
         {
-            using (Farm farm = new Farm().WithReader())
+            using (Farm farm = CompactAsigCiasFarm())
             {
-                farm.Config.TipoFichero = "xml";
-                farm.Config.Save();
-                File.WriteAllText(Path.Combine(farm.Folder, "AsigCIAs.xml"), CompactAsigCias);
-                farm.Start();
-
                 Assert.Empty(farm.Click("btnImportarRegistros"));
 
                 Assert.Equal(new[] { "000123456701;11;01;2025-03-04;ES110120000007;2025-05-06;8100b500075bccbd;01;Eva" },
