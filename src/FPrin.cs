@@ -1298,16 +1298,16 @@ namespace PELVOTO
 		{
 			fichero.WriteLine(index.ToString() + ";" + record);
 
-			int pais=0, Regs=0, Espe=0, dupli=0, Cr=0, aux=0;
-			ulong id=0, serial=0;
+			int pais=0, recordIndex=0, bitAnimal=0, duplicados=0, especie=0, reservados=0;
+			ulong fullCode=0, animal=0;
 			DateTime dt = DateTime.Now;
 
 			if (Info.SplitRecord(record,
-				ref id, ref Regs, ref dt, ref serial, ref pais, ref Espe, ref Cr, ref dupli, ref aux))
+				ref fullCode, ref recordIndex, ref dt, ref animal, ref pais, ref bitAnimal, ref duplicados, ref especie, ref reservados))
 			{
-                // The output fields are: the serial as 12 digits, the ID as 16 hex digits, the
-                // country as 4 digits, and the duplicate as 2 digits. All other fields come from
-                // the configuration defaults, and the Cr column is written empty.
+                // The output fields are: the animal as 12 digits, the full code as 16 hex digits,
+                // the country as 4 digits, the species as 2 digits and the duplicate. All other
+                // fields come from the configuration defaults, and the Cr column is written empty.
                 registros.WriteLine(
                     "{0:000000000000};" + 
                     "{1:x16};" + 
@@ -1325,15 +1325,15 @@ namespace PELVOTO
                     "{13};" +
                     "{14}",
 
-                    serial,
-					id,
+                    animal,
+					fullCode,
 					pais,
                     cfg.IdExplotacion,
                     cfg.FechaNacimiento,
                     cfg.FechaIdentificacion,
-					dupli,
+					especie,
 					cfg.C_especie_id,
-					Cr,
+					duplicados,
                     cfg.C_raza_id,
                     cfg.C_tipo_iden,
                     cfg.Tecnico,
@@ -1349,7 +1349,7 @@ namespace PELVOTO
 				errores.WriteLine(index.ToString() + ";" + record);
 			}
 
-			txtStatus.Text = index.ToString() + ": " + serial.ToString();
+			txtStatus.Text = index.ToString() + ": " + animal.ToString();
 			pbDescarga.Value = index;
 
 			if (last)
@@ -1395,11 +1395,11 @@ namespace PELVOTO
                 if (managerDatos.Position >= 0)
                     managerDatos.EndCurrentEdit();
 
-				ulong serial=0, animal=0;
-				int pais=0, Regs=0, Espe=0, dupli=0, Cr=0;
+				ulong fullCode=0, animal=0;
+				int pais=0, bitAnimal=0, duplicados=0, especie=0, reservados=0;
 				object [] keyTabla = {"",""};
 				if (Info.SplitRealTimeRecord(record,
-					ref serial, ref animal, ref pais, ref Regs, ref dupli, ref Espe, ref Cr))
+					ref fullCode, ref animal, ref pais, ref bitAnimal, ref duplicados, ref especie, ref reservados))
 				{
 					// The key uses the same 12-digit zero-padded form as the stored "ID", so Find
 					// can match an already registered animal.
@@ -1412,10 +1412,10 @@ namespace PELVOTO
                         managerDatos.AddNew();
 						System.Data.DataRowView row = (System.Data.DataRowView)managerDatos.Current;
 						row["ID"] = animal.ToString("000000000000");
-						row["Iden_elec"] = serial.ToString("x16");
+						row["Iden_elec"] = fullCode.ToString("x16");
 						row["Pais"] = pais.ToString("0000");
-						row["espe"] = Espe.ToString("00");
-						row["dupli"] = dupli;
+						row["espe"] = especie.ToString("00");
+						row["dupli"] = duplicados;
                         managerDatos.EndCurrentEdit();
                         // Mono's bound controls miss the new row's computed ID until the list is refreshed.
                         ((System.Windows.Forms.CurrencyManager)managerDatos).Refresh();

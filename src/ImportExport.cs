@@ -373,13 +373,13 @@ namespace PELVOTO
                 xml.XmlResolver = null;
                 DataRow nuevaFila = null;
 
-                ulong digits40 = 0;
-                ulong digits = 0;
-                int country = 0;
-                int dupli = 0;
-                int secuencia = 0;
-                int numero = 0;
-                int espe_id = 0;
+                ulong fullCode = 0;
+                ulong animal = 0;
+                int pais = 0;
+                int bitAnimal = 0;
+                int duplicados = 0;
+                int especie = 0;
+                int reservados = 0;
 
 
                 try
@@ -438,14 +438,14 @@ namespace PELVOTO
                                 nuevaFila["Iden_elec"] = xml.ReadString();
                                 // Only when decoding succeeds are ID, Pais, espe and dupli taken
                                 // from the code; otherwise they keep their defaults.
-                                if (Info.SplitRealTimeRecord(Info.InvertCode((string)nuevaFila["Iden_elec"]), ref digits40, ref digits, ref country, ref dupli, ref secuencia, ref numero, ref espe_id))
+                                if (Info.SplitRealTimeRecord(Info.InvertCode((string)nuevaFila["Iden_elec"]), ref fullCode, ref animal, ref pais, ref bitAnimal, ref duplicados, ref especie, ref reservados))
                                 {
-                                    // Zero-padded: a digits value of 123 becomes "000000000123",
+                                    // Zero-padded: an animal of 123 becomes "000000000123",
                                     // and a country of 56 becomes "0056".
-                                    nuevaFila["ID"] = digits.ToString("000000000000");
-                                    nuevaFila["Pais"] = country.ToString("0000");
-                                    nuevaFila["espe"] = numero.ToString("00");
-                                    nuevaFila["dupli"] = secuencia;
+                                    nuevaFila["ID"] = animal.ToString("000000000000");
+                                    nuevaFila["Pais"] = pais.ToString("0000");
+                                    nuevaFila["espe"] = especie.ToString("00");
+                                    nuevaFila["dupli"] = duplicados;
                                 }
 
                                 break;
