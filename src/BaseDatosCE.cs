@@ -240,8 +240,7 @@ namespace PELVOTO
 			// only the first time. For example, Pais "724" and ID "123" give "724;123".
 			if (dsTabla.Tables["DatosAnimal"].Columns.Contains("Formatted_ID") == false)
 			{
-				dsTabla.Tables["DatosAnimal"].Columns.Add("Formatted_ID", Type.GetType("System.String")
-														, "Pais + ';' + ID");
+				dsTabla.Tables["DatosAnimal"].Columns.Add("Formatted_ID", typeof(string), "Pais + ';' + ID");
 			}
 
 			// Setting the key lets Rows.Find and Contains look up records by ID. Deleted rows stay

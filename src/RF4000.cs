@@ -91,7 +91,7 @@ namespace PELVOTO
                             {
                                 IRecordProgress irp = this.parent as IRecordProgress;
                                 Control c = this.parent as Control;
-                                if (((Control)this.parent).InvokeRequired)
+                                if (c.InvokeRequired)
                                 {
                                     // Live readings are marshalled to the UI thread with
                                     // BeginInvoke when the parent is a control called from another
