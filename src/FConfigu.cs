@@ -480,8 +480,8 @@ namespace PELVOTO
 		
 		private void textBox_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// Enter (13) moves to the next control instead of being typed into the box.
-			if (e.KeyChar == 13) {
+			// Enter moves to the next control instead of being typed into the box.
+			if (e.KeyChar == (char)Keys.Enter) {
 				e.Handled = true;
 				this.SelectNextControl((Control)sender, true, true, true, true);
 			}

@@ -1913,8 +1913,8 @@ namespace PELVOTO
 
 		private void textBox_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// Enter (13) moves focus to the next control instead of being inserted into the text.
-			if (e.KeyChar == (char)13)
+			// Enter moves focus to the next control instead of being inserted into the text.
+			if (e.KeyChar == (char)System.Windows.Forms.Keys.Enter)
 			{
 				e.Handled = true;
 				this.SelectNextControl((System.Windows.Forms.Control)sender, true, true, true, true);

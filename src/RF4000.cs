@@ -342,7 +342,7 @@ namespace PELVOTO
             if (this.comPort.IsOpen)
             {
                 string dia = hora.ToString("ddMMyyHHmmss");
-                if ((int)hora.DayOfWeek == 0)
+                if (hora.DayOfWeek == DayOfWeek.Sunday)
                 {
                     dia = dia + "07";
                 }
