@@ -1094,7 +1094,7 @@ namespace PELVOTO
         private void UpdateRecordCount()
         {
             // Position is zero-based, so the display adds 1. For example, the third of 40 rows
-            // shows "3/40". An empty view has Position -1 and shows "0/40"-style "0/0".
+            // shows "3/40". An empty view has Position -1 and shows "0/0".
             lbRecordCount.Text = (managerDatos.Position + 1).ToString() + "/" + managerDatos.Count.ToString();
         }
 
